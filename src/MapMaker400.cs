@@ -1,5 +1,5 @@
-using com.zennedex.empire.worldbuild.common.proc;
-using com.zennedex.empire.common.game.hints;
+using com.kbs.empire.worldbuild.common.proc;
+using com.kbs.empire.common.game.hints;
 
 public class MapMaker400 : CWorldBuilderFactory
 {

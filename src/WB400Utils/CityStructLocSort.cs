@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using com.zennedex.empire.common.game.map;
+using com.kbs.empire.common.game.map;
 
 namespace WB400Utils
 {

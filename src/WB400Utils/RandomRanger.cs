@@ -1,5 +1,5 @@
 using System;
-using com.zennedex.empire.common.util.random;
+using com.kbs.empire.common.util.random;
 
 namespace WB400Utils
 {

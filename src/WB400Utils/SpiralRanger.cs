@@ -1,4 +1,4 @@
-using com.zennedex.empire.common.util.random;
+using com.kbs.empire.common.util.random;
 
 namespace WB400Utils
 {

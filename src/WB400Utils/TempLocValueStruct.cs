@@ -1,4 +1,4 @@
-using com.zennedex.empire.common.game.map;
+using com.kbs.empire.common.game.map;
 
 namespace WB400Utils
 {
