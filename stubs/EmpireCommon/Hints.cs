@@ -73,8 +73,13 @@ namespace com.kbs.empire.common.game.hints
 		/// </summary>
 		public virtual string getValue(string attr)
 		{
-			CDLLHintInfo found = find(attr);
-			return found == null ? null : found.value_;
+			if (attr_ == attr) return value_;
+			foreach (CDLLHintInfo child in children_)
+			{
+				string value = child.getValue(attr);
+				if (value != null) return value;
+			}
+			return null;
 		}
 	}
 
