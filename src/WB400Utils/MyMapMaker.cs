@@ -1266,10 +1266,10 @@ namespace WB400Utils
 					}
 				}
 
-				// collide ends false when a city already placed sits on one of the checked
-				// neighbour squares. The spot is then dropped and counts toward safety's 10000
+				// collide ends false when a city already placed sits on the spot or one of its
+				// eight neighbours. The spot is then dropped and counts toward safety's 10000
 				// limit.
-				for (int drc = 7; !(drc > 8); drc++)
+				for (int drc = 0; !(drc > 8); drc++)
 				{
 					int yy = CMapUtil.YDir(drc);
 					int xx = CMapUtil.XDir(drc);
@@ -1517,9 +1517,9 @@ namespace WB400Utils
 						cs.RemoveAt(ci);
 						mytus[close.cid_].owner_ = ac_cty;
 					}
-					// place important cities
-					pickImportantCities(cs, mytus);
 				}
+				// place important cities
+				pickImportantCities(cs, mytus);
 			}
 
 			else
@@ -1654,11 +1654,11 @@ namespace WB400Utils
 					return;
 				}
 
-				// Otherwise random non-capital entries are marked until ct reaches zero.
+				// Otherwise random entries neither capital nor important are marked until ct reaches zero.
 				while (ct > 0)
 				{
 					int bt = random_.nextInt(mytus.Length);
-					if (!mytus[bt].is_capital_ && !mytus[bt].is_capital_)
+					if (!mytus[bt].is_capital_ && !mytus[bt].is_important_)
 					{
 						mytus[bt].is_important_ = true;
 						ct--;
