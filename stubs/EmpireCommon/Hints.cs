@@ -24,22 +24,19 @@ namespace com.kbs.empire.common.game.hints
 	}
 
 	/// <summary>
-	/// One setting: its attribute, name, description, value (null for a container) and child hints.
+	/// One setting: its attribute, name, value (null for a container) and child hints.
 	/// </summary>
 	public abstract class CDLLHintInfo
 	{
 		public readonly string attr_;
 		public readonly string name_;
-		public readonly string description_;
 		public string value_;
 		public readonly List<CDLLHintInfo> children_ = new List<CDLLHintInfo>();
 
-		protected CDLLHintInfo(string attr, string name, string description, string value,
-			List<CDLLHintInfo> children)
+		protected CDLLHintInfo(string attr, string name, string value, List<CDLLHintInfo> children)
 		{
 			attr_ = attr;
 			name_ = name;
-			description_ = description;
 			value_ = value;
 			if (children != null) children_.AddRange(children);
 		}
@@ -140,29 +137,24 @@ namespace EmpireCommon.com.kbs.empire.common.game.hints
 	public class CDLLBoolHintInfo : CDLLHintInfo
 	{
 		public CDLLBoolHintInfo(string attr, string name, string description, bool value)
-			: base(attr, name, description, boolString(value), null)
+			: base(attr, name, boolString(value), null)
 		{
 		}
 	}
 
 	public class CDLLNumericRangeValueHintInfo : CDLLHintInfo
 	{
-		public readonly int low_;
-		public readonly int high_;
-
 		public CDLLNumericRangeValueHintInfo(string attr, string name, string description, int low, int high,
 			int value)
-			: base(attr, name, description, intString(value), null)
+			: base(attr, name, intString(value), null)
 		{
-			low_ = low;
-			high_ = high;
 		}
 	}
 
 	public class CDLLNumericValueHintInfo : CDLLHintInfo
 	{
 		public CDLLNumericValueHintInfo(string attr, string name, string description, int value, bool editable)
-			: base(attr, name, description, intString(value), null)
+			: base(attr, name, intString(value), null)
 		{
 		}
 	}
@@ -174,7 +166,7 @@ namespace EmpireCommon.com.kbs.empire.common.game.hints
 	{
 		public CDLLLockableHintInfo(string attr, string name, string description, bool randomise,
 			List<CDLLHintInfo> children, string randomiseDescription, uint id)
-			: base(attr, name, description, boolString(randomise), children)
+			: base(attr, name, boolString(randomise), children)
 		{
 		}
 	}
@@ -186,7 +178,7 @@ namespace EmpireCommon.com.kbs.empire.common.game.hints
 	{
 		public CDLLContainerHintInfo(string attr, string name, string description, uint id,
 			List<CDLLHintInfo> children)
-			: base(attr, name, description, null, children)
+			: base(attr, name, null, children)
 		{
 		}
 	}
@@ -203,7 +195,7 @@ namespace EmpireCommon.com.kbs.empire.common.game.hints
 		public CDLLRadioContainerHintInfo(string attr, string name, string description, uint id,
 			List<List<CDLLHintInfo>> hintSets, List<string> switchAttrs, List<string> switchNames,
 			List<string> switchHints, int selected)
-			: base(attr, name, description, intString(selected), null)
+			: base(attr, name, intString(selected), null)
 		{
 			foreach (List<CDLLHintInfo> set in hintSets) children_.AddRange(set);
 			switchAttrs_ = switchAttrs;
