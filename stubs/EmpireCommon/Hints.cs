@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using com.kbs.empire.common.game.hints;
+using com.kbs.empire.common.util.xml;
 
 namespace com.kbs.empire.common.game.hints
 {
@@ -206,7 +207,7 @@ namespace EmpireCommon.com.kbs.empire.common.game.hints
 		{
 			int index = switchAttrs_.IndexOf(attr);
 			if (index < 0) return base.getValue(attr);
-			return boolString(index == int.Parse(value_, CultureInfo.InvariantCulture));
+			return boolString(index == EncodeUtil.parseInt(value_));
 		}
 	}
 }
