@@ -90,6 +90,11 @@ namespace MapMaker400Tests
 				Assert.InRange(r.x, 1, run.width_ - 2);
 				Assert.InRange(r.y, 1, run.height_ - 2);
 			});
+
+			// No variance gives exactly the base.
+			GameRun flat = new GameRun("PRVALUE=100", "RV=0").build();
+			Assert.NotEmpty(flat.resources());
+			Assert.All(flat.resources(), r => Assert.Equal(200u, r.amount));
 		}
 
 		[Fact]

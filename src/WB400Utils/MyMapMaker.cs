@@ -1096,11 +1096,11 @@ namespace WB400Utils
 					{
 						// Random mode adds 0 to 9/10 of the base on top of the variance. Base 200
 						// and variance 20 give 181..219 normally, and up to 398 here.
-						n_rv.value_ = resBase_ + random_.nextInt(9 * resBase_ / 10) +
-						(random_.nextInt(2) == 0 ? 1 : -1) * random_.nextInt(resVar_);
+						n_rv.value_ = resBase_ + random_.nextInt(Math.Max(9 * resBase_ / 10, 1)) +
+						(random_.nextInt(2) == 0 ? 1 : -1) * random_.nextInt(Math.Max(resVar_, 1));
 					}
 					else n_rv.value_ = resBase_ +
-					(random_.nextInt(2) == 0 ? 1 : -1) * random_.nextInt(resVar_);
+					(random_.nextInt(2) == 0 ? 1 : -1) * random_.nextInt(Math.Max(resVar_, 1));
 
 					// Only positive values are kept. Resources may sit on any terrain, and a
 					// repeated square gets the later value in AddResources.

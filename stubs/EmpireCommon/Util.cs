@@ -16,10 +16,11 @@ namespace com.kbs.empire.common.util.random
 		}
 
 		/// <summary>
-		/// 0..n-1.
+		/// 0..n-1; n must be positive, as there is no draw from an empty range.
 		/// </summary>
 		public int nextInt(int n)
 		{
+			if (n <= 0) throw new ArgumentOutOfRangeException(nameof(n), n, "must be positive");
 			return random_.Next(n);
 		}
 	}
