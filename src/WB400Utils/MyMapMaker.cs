@@ -379,9 +379,9 @@ namespace WB400Utils
 				(CITYSPECPERCENT_ATTR, "Percentage Special", "Chance of a city specializing in production", 0, 100, CITYSPECPERCENT);
 			city_h.Add(spec_hnv);
 
-			CDLLContainerHintInfo llrr_hnv = new CDLLContainerHintInfo ("CITY", "City Data",
+			CDLLContainerHintInfo city_c_h = new CDLLContainerHintInfo ("CITY", "City Data",
 				"Variables that effect the cities placed on the map", sig_++, city_h);
-			hints.addInfo(llrr_hnv);
+			hints.addInfo(city_c_h);
 
 			return hints;
 		}
@@ -478,16 +478,16 @@ namespace WB400Utils
 
 			if (distributor_ != null) distributor_.addMessage("Making A Map With the 4.00 World Builder");
 
-			int tmp_land_total = mapUtil_.width_ * mapUtil_.height_;
+			int total_size = mapUtil_.width_ * mapUtil_.height_;
 			wetness_ = lwValue_;
 			// Land target as a share of all squares. 100x60 = 6000 squares at balance 75 gives 25
 			// percent, i.e. 1500 land squares. The random branch uses f percent land and 100 - f
 			// wetness.
-			land_total_ = (100 - lwValue_) * tmp_land_total / 100;
+			land_total_ = (100 - lwValue_) * total_size / 100;
 			if (lwRand_)
 			{
 				int f = random_.nextInt(100);
-				land_total_ = (f) * tmp_land_total / 100;
+				land_total_ = (f) * total_size / 100;
 				wetness_ = 100 - f;
 			}
 
@@ -540,16 +540,16 @@ namespace WB400Utils
 			// spacing 2 in x and 1 in y.
 			int target_ls = land_masses / 2 + land_masses % 2 + land_masses * 10 / 100 + 1;
 			start_locs = new List<CLoc>();
-			int xspoc = mapUtil_.width_ / target_ls / 2;
-			int yspoc = mapUtil_.height_ / target_ls / 2;
+			int xspacing = mapUtil_.width_ / target_ls / 2;
+			int yspacing = mapUtil_.height_ / target_ls / 2;
 			// A zero spacing would make nextInt(0) meaningless; then no seeds are made and every
 			// mass starts on a random square.
-			if (xspoc != 0 && yspoc != 0)
+			if (xspacing != 0 && yspacing != 0)
 			{
 				// Each step adds at least 1, so the grid loops always end.
-				for (int xx = xspoc; xx < mapUtil_.width_; xx += random_.nextInt(xspoc) + xspoc / 2 + 1)
+				for (int xx = xspacing; xx < mapUtil_.width_; xx += random_.nextInt(xspacing) + xspacing / 2 + 1)
 				{
-					for (int yy = yspoc; yy < mapUtil_.height_; yy += random_.nextInt(yspoc) + yspoc / 2 + 1)
+					for (int yy = yspacing; yy < mapUtil_.height_; yy += random_.nextInt(yspacing) + yspacing / 2 + 1)
 					{
 						start_locs.Add(new CLoc(xx, yy));
 					}
@@ -929,10 +929,10 @@ namespace WB400Utils
 			// With tc 50 and hv 50, fpct is 5 - 0 + 12 = 17 percent, so 1500 land squares give 255
 			// forest squares.
 			int fpct = 5 - Math.Abs(tc - 50) / 5 + dvalue / 4;
-			int land_total = total_land_pieces * fpct / 100;
-			logger_.info("FTotal: " + Convert.ToString(land_total));
+			int forest_count = total_land_pieces * fpct / 100;
+			logger_.info("FTotal: " + Convert.ToString(forest_count));
 			fuse = 0;
-			while (land_total > 0 && fuse < 1000)
+			while (forest_count > 0 && fuse < 1000)
 			{
 
 				CLoc tmp = getAClearLoc();
@@ -942,11 +942,11 @@ namespace WB400Utils
 				bool did_one = false;
 
 				// For drawing spot
-				while (mapLocs_[mapUtil_.XY2MAP(rsi_x,rsi_y)].terrainType_ == "L" && land_total > 0)
+				while (mapLocs_[mapUtil_.XY2MAP(rsi_x,rsi_y)].terrainType_ == "L" && forest_count > 0)
 				{
 					did_one = true;
 					mapLocs_[mapUtil_.XY2MAP(rsi_x,rsi_y)].terrainType_ = "F";
-					land_total -= 1;
+					forest_count -= 1;
 					int fu = 0;
 
 					// The walk tries up to five random directions and reads the moved spot back
@@ -970,7 +970,7 @@ namespace WB400Utils
 				}
 				if (!did_one) fuse += 1;
 			}
-			logger_.info("FTotal Done: " + Convert.ToString(land_total));
+			logger_.info("FTotal Done: " + Convert.ToString(forest_count));
 
 			// Add Jungles, Deserts, Swamps
 			int jungle_pct = dvalue / 5 + mf / 10;
@@ -993,7 +993,7 @@ namespace WB400Utils
 				var rsi_y = tmp.y;
 				int start_x = rsi_x;
 				int start_y = rsi_y;
-				bool _lj = false;
+				bool j_placed = false;
 				int drunk = 0;
 
 				while (jungle_count > 0 && drunk < 3)
@@ -1018,7 +1018,7 @@ namespace WB400Utils
 							mapLocs_[mapUtil_.XY2MAP(rsi_x, rsi_y)].terrainType_ = "P";
 						else mapLocs_[mapUtil_.XY2MAP(rsi_x,rsi_y)].terrainType_ = "V";
 
-						_lj = true;
+						j_placed = true;
 						jungle_count -= 1;
 						drunk = 0;
 
@@ -1045,7 +1045,7 @@ namespace WB400Utils
 				}
 
 				// Only walks that placed nothing use up the fuse.
-				if (!_lj) fuse += 1;
+				if (!j_placed) fuse += 1;
 
 			}
 
@@ -1207,9 +1207,9 @@ namespace WB400Utils
 			var ct = 0;
 			var safety = 0;
 			// Only the first ct entries get filled; the rest stay empty when safety runs out.
-			var mytus = new TempUnitStruct[ci_count];
+			var city_units = new TempUnitStruct[ci_count];
 			UnitQueryI pd = unitData_.getUnitInfo("CI");
-			List<string> mystes = pd.produceables();
+			List<string> produceables = pd.produceables();
 			while (ct < ci_count && safety < 10000)
 			{
 				int rsi_x;
@@ -1236,12 +1236,12 @@ namespace WB400Utils
 					// Shift budget grows with map area, e.g. 100x60 = 6000 squares gives 5 * 9 + 1
 					// = 46 water steps. "E" squares pass without using budget. If the budget runs
 					// out, the city stays where the walk stopped, which may be water.
-					int repeat_mooves = 5 * (mapUtil_.width_ * mapUtil_.height_ / 625) + 1;
+					int repeat_moves = 5 * (mapUtil_.width_ * mapUtil_.height_ / 625) + 1;
 
 					// This is to avoid strange pattern shifting results
 					if (xx_amt > 0 || yy_amt > 0)
 					{
-						while (repeat_mooves > 0)
+						while (repeat_moves > 0)
 						{
 							rsi_x += xx_amt;
 							rsi_y += yy_amt;
@@ -1257,7 +1257,7 @@ namespace WB400Utils
 
 							ttc = mapLocs_[mapUtil_.XY2MAP(rsi_x,rsi_y)].terrainType_;
 							if (ttc == "S" || ttc == "A")
-								repeat_mooves -= 1;
+								repeat_moves -= 1;
 							else if (ttc != "E")
 							{
 								break;
@@ -1289,7 +1289,7 @@ namespace WB400Utils
 					int i_cnt = 0;
 					while (i_cnt < ct)
 					{
-						if (mytus[i_cnt].lx_ == srsi_x && mytus[i_cnt].ly_ == srsi_y)
+						if (city_units[i_cnt].lx_ == srsi_x && city_units[i_cnt].ly_ == srsi_y)
 						{
 							collide = false;
 							break;
@@ -1311,14 +1311,14 @@ namespace WB400Utils
 				}
 
 
-				mytus[ct] = new TempUnitStruct();
+				city_units[ct] = new TempUnitStruct();
 
-				mytus[ct].utype_ = "CI";
-				mytus[ct].lx_ = rsi_x;
-				mytus[ct].ly_ = rsi_y;
-				mytus[ct].owner_ = -1;
-				mytus[ct].is_important_ = false;
-				mytus[ct].is_capital_ = false;
+				city_units[ct].utype_ = "CI";
+				city_units[ct].lx_ = rsi_x;
+				city_units[ct].ly_ = rsi_y;
+				city_units[ct].owner_ = -1;
+				city_units[ct].is_important_ = false;
+				city_units[ct].is_capital_ = false;
 
 				// Now - set the efficiencies
 				int effmod = cityBaseEff_ * cityVarEff_ / 100;
@@ -1328,15 +1328,15 @@ namespace WB400Utils
 
 				int proddel = cityBaseEff_ + effdel;
 				if (!(proddel > 0)) proddel = 1;
-				mytus[ct].prod_eff_ = proddel;
+				city_units[ct].prod_eff_ = proddel;
 
 				// nextInt(101) draws 0..100, so a setting of 10 gives 10 chances in 101.
 				int speccheck = random_.nextInt(101);
 				if (speccheck < citySpecPerc_)
 				{
-					int specind = random_.nextInt(mystes.Count);
-					string spec = mystes[specind];
-					mytus[ct].spec_ = spec;
+					int specind = random_.nextInt(produceables.Count);
+					string spec = produceables[specind];
+					city_units[ct].spec_ = spec;
 				}
 
 				ct += 1;
@@ -1348,8 +1348,8 @@ namespace WB400Utils
 			{
 				// Cities are written as "C" before the mass scan. IsLandType counts "C" as land,
 				// so every city square gets a land mass id, which RefineLandMasses looks up.
-				mapLocs_[mapUtil_.XY2MAP(mytus[citol].lx_,mytus[citol].ly_)].terrainType_ = "C";
-				csv.Add(new CityStruct(citol, new CLoc(mytus[citol].lx_, mytus[citol].ly_), mytus[citol].prod_eff_));
+				mapLocs_[mapUtil_.XY2MAP(city_units[citol].lx_,city_units[citol].ly_)].terrainType_ = "C";
+				csv.Add(new CityStruct(citol, new CLoc(city_units[citol].lx_, city_units[citol].ly_), city_units[citol].prod_eff_));
 			}
 
 			if (distributor_ != null) distributor_.addMessage("Assigning Owners: Defining Land Masses");
@@ -1359,13 +1359,13 @@ namespace WB400Utils
 			var refined_masses = RefineLandMasses(land_masses, csv);
 
 			if (distributor_ != null) distributor_.addMessage("Assigning Owners : Positioning Units");
-			PositionUnits(refined_masses, ct, mytus);
+			PositionUnits(refined_masses, ct, city_units);
 			if (distributor_ != null) distributor_.addMessage("Assigning Owners : Positioning Units Done");
 
 
 			for (int ii = 0; ii < ct; ii++)
 			{
-				cities_.Add(mytus[ii]);
+				cities_.Add(city_units[ii]);
 			}
 
 		}
@@ -1385,7 +1385,7 @@ namespace WB400Utils
 			// Returns null without players; PositionUnits then does nothing.
 			if (mparams_.numPositions_ == 0) return null;
 
-			List<LandMassStruct> plz = new List<LandMassStruct>();
+			List<LandMassStruct> refined = new List<LandMassStruct>();
 
 			// Adds city refs
 
@@ -1401,14 +1401,14 @@ namespace WB400Utils
 			{
 				// Masses without cities are left out, so every entry has at least one city.
 				if (lm.cities_.Count > 0)
-					plz.Add(lm);
+					refined.Add(lm);
 			}
 
-			return plz;
+			return refined;
 
 		}
 
-		private void PositionUnits(List<LandMassStruct> refined_masses, int current_cities, TempUnitStruct[] mytus)
+		private void PositionUnits(List<LandMassStruct> refined_masses, int current_cities, TempUnitStruct[] city_units)
 		{
 			if (refined_masses == null) return;
 
@@ -1436,16 +1436,16 @@ namespace WB400Utils
 
 			int best_key = 0;
 			logger_.info("Total cities: " + Convert.ToString(current_cities));
-			List<int> weirdo = new List<int>();
+			List<int> best_keys = new List<int>();
 			foreach (int key in counts.Keys)
 			{
 				logger_.info("LM with " + Convert.ToString(key) + " cities: " + counts[key].Count);
 				// best_key becomes the largest city count shared by at least numPositions masses.
-				// weirdo keeps every count that raised best_key during the scan, so the random
+				// best_keys keeps every count that raised best_key during the scan, so the random
 				// pick below may use a smaller one.
 				if (counts[key].Count >= mparams_.numPositions_ && best_key < key)
 				{
-					weirdo.Add(key);
+					best_keys.Add(key);
 					best_key = key;
 				}
 			}
@@ -1459,7 +1459,7 @@ namespace WB400Utils
 				for (int cix = 0; cix < current_cities; cix++)
 				{
 					CityStruct tmp_cs = new CityStruct(cix,
-						new CLoc(mytus[cix].lx_, mytus[cix].ly_), 100);
+						new CLoc(city_units[cix].lx_, city_units[cix].ly_), 100);
 					cs.Add(tmp_cs);
 				}
 
@@ -1469,29 +1469,29 @@ namespace WB400Utils
 				while (players.Count > 0)
 				{
 					var r_city = random_.nextInt(players.Count);
-					int ir_cty = 0;
-					int ac_cty = -1;
+					int ply_count = 0;
+					int actual_ply = -1;
 					foreach (int i1 in players.Keys)
 					{
-						if (ir_cty >= r_city)
+						if (ply_count >= r_city)
 						{
-							ac_cty = i1;
+							actual_ply = i1;
 							break;
 						}
-						ir_cty += 1;
+						ply_count += 1;
 					}
 
-					players.Remove(ac_cty);
+					players.Remove(actual_ply);
 					r_city = random_.nextInt(cs.Count);
 					CityStruct who = cs[r_city];
 					cs.RemoveAt(r_city);
-					mytus[who.cid_].owner_ = ac_cty;
-					mytus[who.cid_].is_capital_ = mparams_.needCapitals_;
-					mytus[who.cid_].prod_eff_ = 100;
-					mytus[who.cid_].spec_ = "CNUT";
+					city_units[who.cid_].owner_ = actual_ply;
+					city_units[who.cid_].is_capital_ = mparams_.needCapitals_;
+					city_units[who.cid_].prod_eff_ = 100;
+					city_units[who.cid_].spec_ = "CNUT";
 					// Each extra starting city is the remaining city nearest the capital; when
 					// none remain the slot is skipped.
-					for (int yyy = 1; yyy < robot_starts[ac_cty]; yyy++)
+					for (int yyy = 1; yyy < robot_starts[actual_ply]; yyy++)
 					{
 						CityStruct close = null;
 						int rr = Int32.MaxValue;
@@ -1515,19 +1515,19 @@ namespace WB400Utils
 						}
 
 						cs.RemoveAt(ci);
-						mytus[close.cid_].owner_ = ac_cty;
+						city_units[close.cid_].owner_ = actual_ply;
 					}
 				}
 				// place important cities
-				pickImportantCities(cs, mytus);
+				pickImportantCities(cs, city_units);
 			}
 
 			else
 			{
 				// Gets valid LMs.
 
-				int z = random_.nextInt(weirdo.Count);
-				best_key = weirdo[z];
+				int z = random_.nextInt(best_keys.Count);
+				best_key = best_keys[z];
 				var ref_list = counts[best_key];
 				logger_.info("List for random best key of " + Convert.ToString(best_key) +
 				             " is " + Convert.ToString(ref_list.Count));
@@ -1536,7 +1536,7 @@ namespace WB400Utils
 				for (int cix1 = 0; cix1 < current_cities; cix1++)
 				{
 					CityStruct tmp_cs1 = new CityStruct(cix1,
-						new CLoc(mytus[cix1].lx_, mytus[cix1].ly_), 100);
+						new CLoc(city_units[cix1].lx_, city_units[cix1].ly_), 100);
 					bool test = false;
 					foreach (LandMassStruct aLMass in ref_list)
 					{
@@ -1589,13 +1589,13 @@ namespace WB400Utils
 					// untouched.
 					var pl_list = new List<CityStruct>(lx_mass.cities_);
 					r_ply = random_.nextInt(pl_list.Count);
-					var eome = pl_list[r_ply];
+					var capital = pl_list[r_ply];
 					pl_list.RemoveAt(r_ply);
 
-					mytus[eome.cid_].owner_ = actual_ply;
-					mytus[eome.cid_].is_capital_ = mparams_.needCapitals_;
-					mytus[eome.cid_].prod_eff_ = 100;
-					mytus[eome.cid_].spec_ = "CNUT";
+					city_units[capital.cid_].owner_ = actual_ply;
+					city_units[capital.cid_].is_capital_ = mparams_.needCapitals_;
+					city_units[capital.cid_].prod_eff_ = 100;
+					city_units[capital.cid_].spec_ = "CNUT";
 
 					// Extra starting cities are the nearest remaining ones on the same mass by
 					// getLocRange; once that mass is used up they come from csv. If both are
@@ -1607,15 +1607,15 @@ namespace WB400Utils
 							(pl_list.Count > 0) ? pl_list : csv;
 						CityStruct close = null;
 						int rrange = int.MaxValue;
-						int ioec = -1;
+						int ci = -1;
 						for (int acmx = 0; acmx < considered.Count; acmx++)
 						{
-							var rng_x = mapUtil_.getLocRange(eome.loc_, considered[acmx].loc_);
+							var rng_x = mapUtil_.getLocRange(capital.loc_, considered[acmx].loc_);
 							if (rrange > rng_x)
 							{
 								rrange = rng_x;
 								close = considered[acmx];
-								ioec = acmx;
+								ci = acmx;
 							}
 						}
 
@@ -1624,31 +1624,31 @@ namespace WB400Utils
 							continue;
 						}
 
-						considered.RemoveAt(ioec);
-						mytus[close.cid_].owner_ = actual_ply;
+						considered.RemoveAt(ci);
+						city_units[close.cid_].owner_ = actual_ply;
 					}
 				}
-				pickImportantCities(csv, mytus);
+				pickImportantCities(csv, city_units);
 			}
 		}
 
 
-		private void pickImportantCities(List<CityStruct> csv, TempUnitStruct[] mytus)
+		private void pickImportantCities(List<CityStruct> csv, TempUnitStruct[] city_units)
 		{
-			// When csv lacks enough cities but mytus is too short for important plus capital
+			// When csv lacks enough cities but city_units is too short for important plus capital
 			// cities, the first ct entries are marked regardless of owner.
 			if (!mparams_.needImportant_ || mparams_.numImportant_ == 0) return;
 			int ct = mparams_.numImportant_;
 
 			if (!(csv.Count >= ct))
 			{
-				if (!(mytus.Length >= ct + (mparams_.needCapitals_ ?
+				if (!(city_units.Length >= ct + (mparams_.needCapitals_ ?
 				                            mparams_.numPositions_ : 0)))
 				{
 					int xc = 0;
-					for (int cix = 0; cix < mytus.Length; cix++)
+					for (int cix = 0; cix < city_units.Length; cix++)
 					{
-						if (xc < ct) mytus[cix].is_important_ = true;
+						if (xc < ct) city_units[cix].is_important_ = true;
 						xc += 1;
 					}
 					return;
@@ -1657,10 +1657,10 @@ namespace WB400Utils
 				// Otherwise random entries neither capital nor important are marked until ct reaches zero.
 				while (ct > 0)
 				{
-					int bt = random_.nextInt(mytus.Length);
-					if (!mytus[bt].is_capital_ && !mytus[bt].is_important_)
+					int bt = random_.nextInt(city_units.Length);
+					if (!city_units[bt].is_capital_ && !city_units[bt].is_important_)
 					{
-						mytus[bt].is_important_ = true;
+						city_units[bt].is_important_ = true;
 						ct--;
 					}
 				}
@@ -1673,7 +1673,7 @@ namespace WB400Utils
 					var l_rs = random_.nextInt(csv.Count);
 					var city = csv[l_rs];
 					csv.RemoveAt(l_rs);
-					mytus[city.cid_].is_important_ = true;
+					city_units[city.cid_].is_important_ = true;
 					ct -= 1;
 				}
 			}
