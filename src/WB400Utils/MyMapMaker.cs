@@ -152,7 +152,7 @@ namespace WB400Utils
 		private const string RESVAR_ATTR = "RV";
 
 		// ReSharper disable once InconsistentNaming
-		new private static uint sig_ = 0;
+		private static uint sig_ = 0;
 		
 		private const int MASS_RANGE = 5;
 		private const int LAND = 1;
@@ -182,7 +182,7 @@ namespace WB400Utils
 		// ReSharper disable once IdentifierTypo
 		public static CDLLHints getMapHints()
 		{
-			CDLLHints hints = new CDLLHints(new CDLLInfo("400", "World Builder 4.0", "" +
+			CDLLHints hints = new CDLLHints(new CDLLInfo("400", "World Builder 4.0",
 			                                                                         "The Map Maker from Empire Deluxe Enhanced Edition, with a few tweaks. It has" +
 			                                                                         " many options that can generate all sorts of maps. Experimentation is a must" +
 			                                                                         " with this one!\nBe aware that with some options settings it can can " +
@@ -349,7 +349,7 @@ namespace WB400Utils
 			List<CDLLHintInfo> count_h = new List<CDLLHintInfo>();
 
 			CDLLNumericValueHintInfo nc_v_nv = new CDLLNumericValueHintInfo
-				(NUMCITIESVAL_ATTR, "Number Of Cities", "Absolute Number of cities to be placed.", 20, true);
+				(NUMCITIESVAL_ATTR, "Number Of Cities", "Absolute Number of cities to be placed.", NUMCITIESVAL, true);
 			count_h.Add(nc_v_nv);
 
 			switch_attrs.Add(USENUMCITY_ATTR);
@@ -487,7 +487,7 @@ namespace WB400Utils
 			if (lwRand_)
 			{
 				int f = random_.nextInt(100);
-				land_total_ = (f) * total_size / 100;
+				land_total_ = f * total_size / 100;
 				wetness_ = 100 - f;
 			}
 
@@ -498,7 +498,7 @@ namespace WB400Utils
 			int effective_size = (int)Math.Sqrt(mapUtil_.width_ * mapUtil_.height_);
 			int res = effective_size / 100;
 			if (res == 0) res = 1;
-			int land_masses = Math.Max(4, 7 + (int)(effective_size - res * (100 - ciValue_)));
+			int land_masses = Math.Max(4, 7 + effective_size - res * (100 - ciValue_));
 			if (ciRand_)
 			{
 				int f = random_.nextInt(100);
@@ -868,7 +868,7 @@ namespace WB400Utils
 
 			// tc 50 on a 60-row map gives tc_c 6 and tc_s 12 + 6 - 6 = 12 polar rows. ccut is 12 +
 			// 50 = 62, so row 0 qualifies when rv < 62 out of 162 and row 11 when rv < 51.
-			int tc_c = (tc) * mapUtil_.height_ / 500;
+			int tc_c = tc * mapUtil_.height_ / 500;
 			int tc_s = 20 * mapUtil_.height_ / 100 + 10 * mapUtil_.height_ / 100 - tc_c;
 			// Base values
 			int hv = dwValue_;
@@ -913,7 +913,7 @@ namespace WB400Utils
 			}
 			// Band spans tc_c rows either side of the middle row. With tc 50 and hv 50 on 60 rows,
 			// the threshold out of 250 runs from 88 at row 24 to 99 at row 35.
-			for (int yy = (int)(mapUtil_.height_ / 2 - tc_c); yy < mapUtil_.height_ / 2 + tc_c; yy++)
+			for (int yy = mapUtil_.height_ / 2 - tc_c; yy < mapUtil_.height_ / 2 + tc_c; yy++)
 			{
 				for (int xx = 0; xx < mapUtil_.width_; xx++)
 				{
@@ -925,10 +925,9 @@ namespace WB400Utils
 				}
 			}
 			// Add Forests
-			int dvalue = hv;
 			// With tc 50 and hv 50, fpct is 5 - 0 + 12 = 17 percent, so 1500 land squares give 255
 			// forest squares.
-			int fpct = 5 - Math.Abs(tc - 50) / 5 + dvalue / 4;
+			int fpct = 5 - Math.Abs(tc - 50) / 5 + hv / 4;
 			int forest_count = total_land_pieces * fpct / 100;
 			logger_.info("FTotal: " + Convert.ToString(forest_count));
 			fuse = 0;
@@ -973,14 +972,14 @@ namespace WB400Utils
 			logger_.info("FTotal Done: " + Convert.ToString(forest_count));
 
 			// Add Jungles, Deserts, Swamps
-			int jungle_pct = dvalue / 5 + mf / 10;
+			int jungle_pct = hv / 5 + mf / 10;
 			int jungle_count = jungle_pct * total_land_pieces / 100;
 
 			logger_.info("R_COUNT: " + Convert.ToString(jungle_count));
 
-			// dvalue above 50 gives a cut of (dvalue - 50) / 2, otherwise 10. For example, 50
+			// hv above 50 gives a cut of (hv - 50) / 2, otherwise 10. For example, 50
 			// gives 10, 52 gives 1, 70 gives 10 and 100 gives 25 percent of placements as "P".
-			int desert_pct_cut = (dvalue - 50) > 0 ? (dvalue - 50) / 2 : 10;
+			int desert_pct_cut = (hv - 50) > 0 ? (hv - 50) / 2 : 10;
 
 			fuse = 0;
 
@@ -1151,10 +1150,9 @@ namespace WB400Utils
 			else if (useCityRatio_)
 			{
 				var total_size = mapUtil_.width_ * mapUtil_.height_;
-				var ratoncito = cityRatioVal_;
 				// cityRatioVal_ is raised to at least 20 in prepare when this mode is on, so the
 				// divisor is never zero here. Example: 6000 / 125 = 48 cities.
-				ci_count = total_size / ratoncito;
+				ci_count = total_size / cityRatioVal_;
 			} 
 			else if (useNumCitiesVal_)
 			{
@@ -1458,9 +1456,8 @@ namespace WB400Utils
 				var cs = new List<CityStruct>();
 				for (int cix = 0; cix < current_cities; cix++)
 				{
-					CityStruct tmp_cs = new CityStruct(cix,
-						new CLoc(city_units[cix].lx_, city_units[cix].ly_), 100);
-					cs.Add(tmp_cs);
+					cs.Add(new CityStruct(cix,
+						new CLoc(city_units[cix].lx_, city_units[cix].ly_), 100));
 				}
 
 				var players = new Dictionary<int, bool>();
@@ -1701,7 +1698,7 @@ namespace WB400Utils
 			int ldon = 0;
 
 			if (distributor_ != null) distributor_.addMessage("Assigning Owners: Defining Land Masses "
-				+ Convert.ToString((double)ldon / (double)map_size));
+				+ Convert.ToString((double)ldon / map_size));
 
 			for (int rx = 0; rx < map_size; rx++)
 			{
@@ -1712,8 +1709,8 @@ namespace WB400Utils
 			int scan_sea = LAND;
 
 
-			// scan_sea starts at LAND (1), and the loop runs while it is below 2.
-			while (scan_sea < 2)
+			// scan_sea starts at LAND (1), and the loop runs while it is below SEA (2).
+			while (scan_sea < SEA)
 			{
 				logger_.info("Doing Sweep For : " + ((scan_sea == LAND) ? "LAND" : "SEA"));
 				while (now.y < mapUtil_.height_)
